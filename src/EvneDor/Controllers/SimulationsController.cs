@@ -705,8 +705,6 @@ namespace EvneDor.Controllers
                             Console.WriteLine($"User {Usuario.data.user} Time taken for request: {elapsed.TotalMilliseconds} ms");
                         }
 
-                        OfficeOpenXml.ExcelPackage.LicenseContext = LicenseContext.Commercial;
-
                         byte[] excelBytes;
                         using (var stream = new MemoryStream())
                         {
