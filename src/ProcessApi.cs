@@ -15,6 +15,14 @@ namespace EvneDor.Classes.Simulation
     /// </summary>
     public class ProcessApi
     {
+        #region Public Fields
+
+        /// <summary>
+        /// Host of the calls below; Program sets it from the setting EventPayApi.
+        /// </summary>
+        public static string EventPayApi = "https://api.staging.eventpay.example";
+        #endregion Public Fields
+
         #region Public Methods
 
         /// <summary>
@@ -28,7 +36,7 @@ namespace EvneDor.Classes.Simulation
                 Stopwatch stopwatch = Stopwatch.StartNew();
                 // Posts with no body; the user is created from the route alone.
                 HttpResponseMessage response = await httpClient.PostAsync("" +
-                    "https://api.staging.eventpay.example/mobile/1/auth/user/profile/company/event/recharge-bank/anonymous", null);
+                    EventPayApi + "/mobile/1/auth/user/profile/company/event/recharge-bank/anonymous", null);
 
                 // Timing covers only the request, not reading the body.
                 stopwatch.Stop();
@@ -41,7 +49,7 @@ namespace EvneDor.Classes.Simulation
                     {
                         // A non-OK reply leaves Usuario and Coin empty, and nothing more is
                         // parsed.
-                        UsuariosResultados.Add(new ResultadosUsuarios
+                        AddRow(UsuariosResultados, new ResultadosUsuarios
                         {
                             Usuario = "",
                             Code = (int)response.StatusCode,
@@ -55,7 +63,7 @@ namespace EvneDor.Classes.Simulation
                     // recorded as 500.
                     var responseJson = JsonConvert.DeserializeObject<UserResponse>(responseContent);
 
-                    UsuariosResultados.Add(new ResultadosUsuarios
+                    AddRow(UsuariosResultados, new ResultadosUsuarios
                     {
                         Usuario = responseJson.data.user,
                         Response = responseContent,
@@ -70,7 +78,7 @@ namespace EvneDor.Classes.Simulation
             {
                 // Timeouts, network errors and parse errors all land here as code 500 with the
                 // exception text.
-                UsuariosResultados.Add(new ResultadosUsuarios
+                AddRow(UsuariosResultados, new ResultadosUsuarios
                 {
                     Usuario = "",
                     Response = ex.Message,
@@ -103,7 +111,7 @@ namespace EvneDor.Classes.Simulation
                     HttpContent content = new StringContent(JsonConvert.SerializeObject(foundsBody), Encoding.UTF8, "application/json");
 
 
-                    HttpResponseMessage response = await httpClient.PostAsync("https://api.staging.eventpay.example/mobile/1/auth/user/profile/coin_purse/anchor-cash", content);
+                    HttpResponseMessage response = await httpClient.PostAsync(EventPayApi + "/mobile/1/auth/user/profile/coin_purse/anchor-cash", content);
 
                     var responseContent = await response.Content.ReadAsStringAsync();
 
@@ -113,7 +121,7 @@ namespace EvneDor.Classes.Simulation
 
                     if (response.StatusCode != System.Net.HttpStatusCode.OK)
                     {
-                        UsuariosRecargas.Add(new RecargasResultados
+                        AddRow(UsuariosRecargas, new RecargasResultados
                         {
                             Code = (int)response.StatusCode,
                             Response = responseContent,
@@ -124,7 +132,7 @@ namespace EvneDor.Classes.Simulation
                         continue;
                     }
 
-                    UsuariosRecargas.Add(new RecargasResultados
+                    AddRow(UsuariosRecargas, new RecargasResultados
                     {
                         Code = (int)response.StatusCode,
                         Response = responseContent,
@@ -136,7 +144,7 @@ namespace EvneDor.Classes.Simulation
                 {
                     // The exception row keeps Usuario and Coin, so it can still be matched to its
                     // purse.
-                    UsuariosRecargas.Add(new RecargasResultados
+                    AddRow(UsuariosRecargas, new RecargasResultados
                     {
                         Code = 500,
                         Response = ex.Message,
@@ -169,13 +177,13 @@ namespace EvneDor.Classes.Simulation
 
                 HttpContent content = new StringContent(JsonConvert.SerializeObject(step1body), Encoding.UTF8, "application/json");
                 var date = DateTime.Now;
-                HttpResponseMessage response = await httpClient.PostAsync("https://api.staging.eventpay.example/mobile/1/auth/user/profile/company/event/2479b285-a373-4946-bfae-2f2c903b3328/command/first-step", content);
+                HttpResponseMessage response = await httpClient.PostAsync(EventPayApi + "/mobile/1/auth/user/profile/company/event/2479b285-a373-4946-bfae-2f2c903b3328/command/first-step", content);
 
                 var responseContent = await response.Content.ReadAsStringAsync();
 
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
-                    UsuariosCompras.Add(new ComprasResultados
+                    AddRow(UsuariosCompras, new ComprasResultados
                     {
                         Code = (int)response.StatusCode,
                         Response = responseContent,
@@ -204,13 +212,13 @@ namespace EvneDor.Classes.Simulation
 
                 content = new StringContent(JsonConvert.SerializeObject(step2body), Encoding.UTF8, "application/json");
 
-                HttpResponseMessage response2 = await httpClient.PostAsync("https://api.staging.eventpay.example/mobile/1/auth/user/profile/company/event/2479b285-a373-4946-bfae-2f2c903b3328/command/second-step", content);
+                HttpResponseMessage response2 = await httpClient.PostAsync(EventPayApi + "/mobile/1/auth/user/profile/company/event/2479b285-a373-4946-bfae-2f2c903b3328/command/second-step", content);
 
                 var responseContent2 = await response2.Content.ReadAsStringAsync();
 
                 if (response2.StatusCode != System.Net.HttpStatusCode.OK)
                 {
-                    UsuariosCompras.Add(new ComprasResultados
+                    AddRow(UsuariosCompras, new ComprasResultados
                     {
                         Code = (int)response2.StatusCode,
                         Response = responseContent2,
@@ -230,13 +238,13 @@ namespace EvneDor.Classes.Simulation
 
                 content = new StringContent(JsonConvert.SerializeObject(step3body), Encoding.UTF8, "application/json");
 
-                HttpResponseMessage response3 = await httpClient.PostAsync("https://api.staging.eventpay.example/mobile/1/auth/user/profile/company/event/2479b285-a373-4946-bfae-2f2c903b3328/command/third-step", content);
+                HttpResponseMessage response3 = await httpClient.PostAsync(EventPayApi + "/mobile/1/auth/user/profile/company/event/2479b285-a373-4946-bfae-2f2c903b3328/command/third-step", content);
 
                 var responseContent3 = await response3.Content.ReadAsStringAsync();
 
                 if (response3.StatusCode != System.Net.HttpStatusCode.OK)
                 {
-                    UsuariosCompras.Add(new ComprasResultados
+                    AddRow(UsuariosCompras, new ComprasResultados
                     {
                         Code = (int)response3.StatusCode,
                         Response = responseContent3,
@@ -255,13 +263,13 @@ namespace EvneDor.Classes.Simulation
 
                 content = new StringContent(JsonConvert.SerializeObject(step4body), Encoding.UTF8, "application/json");
 
-                HttpResponseMessage response4 = await httpClient.PostAsync("https://api.staging.eventpay.example/mobile/1/auth/user/profile/company/event/2479b285-a373-4946-bfae-2f2c903b3328/command/four-step-anonymous", content);
+                HttpResponseMessage response4 = await httpClient.PostAsync(EventPayApi + "/mobile/1/auth/user/profile/company/event/2479b285-a373-4946-bfae-2f2c903b3328/command/four-step-anonymous", content);
 
                 var responseContent4 = await response4.Content.ReadAsStringAsync();
 
                 if (response4.StatusCode != System.Net.HttpStatusCode.OK)
                 {
-                    UsuariosCompras.Add(new ComprasResultados
+                    AddRow(UsuariosCompras, new ComprasResultados
                     {
                         Code = (int)response4.StatusCode,
                         Response = responseContent4,
@@ -271,7 +279,7 @@ namespace EvneDor.Classes.Simulation
                 }
 
 
-                UsuariosCompras.Add(new ComprasResultados
+                AddRow(UsuariosCompras, new ComprasResultados
                 {
                     Code = (int)response4.StatusCode,
                     Response = responseContent4,
@@ -283,7 +291,7 @@ namespace EvneDor.Classes.Simulation
             {
                 // Usuario is still recorded, so an exception at any step stays attributable to its
                 // user.
-                UsuariosCompras.Add(new ComprasResultados
+                AddRow(UsuariosCompras, new ComprasResultados
                 {
                     Code = 500,
                     Response = ex.Message,
@@ -293,5 +301,19 @@ namespace EvneDor.Classes.Simulation
         }
 
         #endregion Public Methods
+
+        #region Private Methods
+
+        /// <summary>
+        /// The calls of one list run at once, so each row is added under the list's lock.
+        /// </summary>
+        private static void AddRow<T>(List<T> rows, T row)
+        {
+            lock (rows)
+            {
+                rows.Add(row);
+            }
+        }
+        #endregion Private Methods
     }
 }

@@ -1,3 +1,5 @@
+using EvneDor.Classes.Simulation;
+using EvneDor.Controllers;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -6,6 +8,9 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddControllers();
 
 var app = builder.Build();
+
+SimulationsController.LoadTargetApi = app.Configuration["LoadTargetApi"] ?? SimulationsController.LoadTargetApi;
+ProcessApi.EventPayApi = app.Configuration["EventPayApi"] ?? ProcessApi.EventPayApi;
 
 using (var db = new EvneDor.Models.EvneDorContext())
 {

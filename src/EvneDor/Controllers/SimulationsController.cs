@@ -23,6 +23,15 @@ namespace EvneDor.Controllers
     [Route("api/[controller]")]
     public class SimulationsController : ControllerBase
     {
+        #region Public Fields
+
+        /// <summary>
+        /// Host of the token, the guest login and GenerateUsers' anonymous users; Program sets it
+        /// from the setting LoadTargetApi.
+        /// </summary>
+        public static string LoadTargetApi = "https://api.staging.load-target.example";
+        #endregion Public Fields
+
         [HttpPost("[action]")]
         public async Task<IActionResult> Create([FromBody] Classes.Booti.Message Body)
         {
@@ -222,7 +231,7 @@ namespace EvneDor.Controllers
                                 };
 
                                 HttpContent content = new StringContent(JsonConvert.SerializeObject(DataToken), Encoding.UTF8, "application/json");
-                                HttpResponseMessage response = await Client.PostAsync("https://api.staging.load-target.example/oauth/token", content);
+                                HttpResponseMessage response = await Client.PostAsync(LoadTargetApi + "/oauth/token", content);
                                 HttpResponseMessage result = response;
 
                                 string resultContent = await result.Content.ReadAsStringAsync();
@@ -241,7 +250,7 @@ namespace EvneDor.Controllers
                                 Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", TokenOauth.access_token);
 
                                 content = new StringContent(JsonConvert.SerializeObject(DataPresentation), Encoding.UTF8, "application/json");
-                                result = await Client.PostAsync("https://api.staging.load-target.example/mobile/es/guest/login", content);
+                                result = await Client.PostAsync(LoadTargetApi + "/mobile/es/guest/login", content);
 
                                 resultContent = await result.Content.ReadAsStringAsync();
                                 jsonResult = resultContent;
@@ -633,7 +642,7 @@ namespace EvneDor.Controllers
                         };
 
                         HttpContent content = new StringContent(JsonConvert.SerializeObject(DataToken), Encoding.UTF8, "application/json");
-                        HttpResponseMessage response = await Client.PostAsync("https://api.staging.load-target.example/oauth/token", content);
+                        HttpResponseMessage response = await Client.PostAsync(LoadTargetApi + "/oauth/token", content);
                         HttpResponseMessage result = response;
 
                         string resultContent = await result.Content.ReadAsStringAsync();
@@ -652,7 +661,7 @@ namespace EvneDor.Controllers
                         Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", TokenOauth.access_token);
 
                         content = new StringContent(JsonConvert.SerializeObject(DataPresentation), Encoding.UTF8, "application/json");
-                        result = await Client.PostAsync("https://api.staging.load-target.example/mobile/es/guest/login", content);
+                        result = await Client.PostAsync(LoadTargetApi + "/mobile/es/guest/login", content);
 
                         resultContent = await result.Content.ReadAsStringAsync();
                         jsonResult = resultContent;
@@ -671,7 +680,7 @@ namespace EvneDor.Controllers
                             Task<(TimeSpan, string)> task = Task.Run(async () =>
                             {
                                 var stopwatch = Stopwatch.StartNew();
-                                var response = await Client.PostAsync("https://api.staging.load-target.example/mobile/1/auth/user/profile/company/event/recharge-bank/anonymous", null);
+                                var response = await Client.PostAsync(LoadTargetApi + "/mobile/1/auth/user/profile/company/event/recharge-bank/anonymous", null);
                                 stopwatch.Stop();
                                 Console.WriteLine($"Time taken for request: {stopwatch.ElapsedMilliseconds} ms");
                                 response.EnsureSuccessStatusCode();
