@@ -126,6 +126,7 @@ namespace EvneDor.Tests
         [Theory]
         [InlineData("500", 0, 3, 200)]
         [InlineData("100", 6, 3, 422)]
+        [InlineData("500,40", 0, 6, 200)]
         public async Task Create_StressTest_AnswersTheResultFilesAndTheErrorCount(string amounts, int errors, int recharges, int purchaseCode)
         {
             string chat = Guid.NewGuid().ToString();
@@ -143,6 +144,7 @@ namespace EvneDor.Tests
             var recargas = Rows(reply, 2, "Recargas.txt");
             Assert.Equal(recharges, recargas.Length);
             Assert.All(recargas, r => Assert.Equal("200", r[1]));
+            Assert.All(recargas, r => Assert.Contains(users, u => u[2] == r[2]));
             var compras = Rows(reply, 3, "Compras.txt");
             Assert.Equal(6, compras.Length);
             Assert.All(compras, c => Assert.Equal(purchaseCode.ToString(), c[1]));

@@ -320,14 +320,14 @@ namespace EvneDor.Controllers
 
                                 List<Classes.Simulation.ComprasResultados> UsuariosCompras = new List<Classes.Simulation.ComprasResultados>();
 
-                                numBatches = (int)Math.Ceiling((double)(UsuariosRecargas.Count) / batchSize);
+                                numBatches = (int)Math.Ceiling((double)(UsuariosResultados.Count) / batchSize);
 
                                 Counter = 0;
 
                                 for (int batchIndex = 0; batchIndex < numBatches; batchIndex++)
                                 {
                                     int start = batchIndex * batchSize;
-                                    int end = Math.Min(start + batchSize, UsuariosRecargas.Count);
+                                    int end = Math.Min(start + batchSize, UsuariosResultados.Count);
 
                                     var batchTasks = new List<Task>();
 
@@ -369,7 +369,7 @@ namespace EvneDor.Controllers
                                 Excel = new System.Text.StringBuilder();
                                 foreach (var recarga in UsuariosRecargas)
                                 {
-                                    Excel.AppendLine(recarga.Usuario + "," + recarga.Code + "," + recarga.Usuario + "," + recarga.Response);
+                                    Excel.AppendLine(recarga.Usuario + "," + recarga.Code + "," + recarga.Coin + "," + recarga.Response);
                                 }
 
                                 Recargas = System.Text.Encoding.UTF8.GetBytes(Excel.ToString());
