@@ -11,6 +11,8 @@ var app = builder.Build();
 
 SimulationsController.LoadTargetApi = app.Configuration["LoadTargetApi"] ?? SimulationsController.LoadTargetApi;
 ProcessApi.EventPayApi = app.Configuration["EventPayApi"] ?? ProcessApi.EventPayApi;
+SimulationsController.ClientSecret = app.Configuration["ClientSecret"];
+SimulationsController.Password = app.Configuration["Password"];
 
 using (var db = new EvneDor.Models.EvneDorContext())
 {

@@ -30,12 +30,20 @@ namespace EvneDor.Controllers
         /// from the setting LoadTargetApi.
         /// </summary>
         public static string LoadTargetApi = "https://api.staging.load-target.example";
+
+        /// <summary>
+        /// OAuth client secret and guest account password; Program sets them from the settings
+        /// ClientSecret and Password.
+        /// </summary>
+        public static string ClientSecret;
+
+        public static string Password;
         #endregion Public Fields
 
         [HttpPost("[action]")]
         public async Task<IActionResult> Create([FromBody] Classes.Booti.Message Body)
         {
-            Models.EvneDorContext db = new Models.EvneDorContext();
+            using Models.EvneDorContext db = new Models.EvneDorContext();
 
             List<Classes.Booti.Return.Message> Messages = new List<Classes.Booti.Return.Message>();
 
@@ -219,7 +227,7 @@ namespace EvneDor.Controllers
                             try
                             {
 
-                                HttpClient Client = new HttpClient();
+                                using HttpClient Client = new HttpClient();
 
                                 Client.Timeout = TimeSpan.FromSeconds(1200);
 
@@ -227,7 +235,7 @@ namespace EvneDor.Controllers
                                 {
                                     grant_type = "client_credentials",
                                     client_id = "<client-id>",
-                                    client_secret = "<client-secret>"
+                                    client_secret = ClientSecret
                                 };
 
                                 HttpContent content = new StringContent(JsonConvert.SerializeObject(DataToken), Encoding.UTF8, "application/json");
@@ -242,7 +250,7 @@ namespace EvneDor.Controllers
                                 var DataPresentation = new Classes.Simulation.PresentationBody()
                                 {
                                     email = "demo.user@example.com",
-                                    password = "<password>",
+                                    password = Password,
                                     imei = "<device-id>",
                                     device = "android"
                                 };
@@ -574,7 +582,7 @@ namespace EvneDor.Controllers
         [HttpPost("[action]")]
         public async Task<IActionResult> GenerateUsers([FromBody] Classes.Booti.Message Body)
         {
-            Models.EvneDorContext db = new Models.EvneDorContext();
+            using Models.EvneDorContext db = new Models.EvneDorContext();
 
             List<Classes.Booti.Return.Message> Messages = new List<Classes.Booti.Return.Message>();
 
@@ -638,7 +646,7 @@ namespace EvneDor.Controllers
                         {
                             grant_type = "client_credentials", 
                             client_id = "<client-id>",
-                            client_secret = "<client-secret>"
+                            client_secret = ClientSecret
                         };
 
                         HttpContent content = new StringContent(JsonConvert.SerializeObject(DataToken), Encoding.UTF8, "application/json");
@@ -653,7 +661,7 @@ namespace EvneDor.Controllers
                         var DataPresentation = new Classes.Simulation.PresentationBody()
                         {
                             email = "demo.user@example.com",
-                            password = "<password>",
+                            password = Password,
                             imei = "<device-id>",
                             device = "android"
                         };
@@ -691,6 +699,7 @@ namespace EvneDor.Controllers
                         }
 
                         await Task.WhenAll(tasks);
+                        Client.Dispose();
                         stopwatch.Stop();
                         var totalElapsedMilliseconds = stopwatch.ElapsedMilliseconds;
                         Console.WriteLine($"Total time taken for all requests: {totalElapsedMilliseconds} ms");
