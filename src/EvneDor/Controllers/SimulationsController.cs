@@ -47,8 +47,6 @@ namespace EvneDor.Controllers
 
             List<Classes.Booti.Return.Message> Messages = new List<Classes.Booti.Return.Message>();
 
-            var lstOpciones = new List<Booti.Return.Entry._List._Options>();
-
             Classes.Booti.Return Response = new Classes.Booti.Return();
 
             try
@@ -239,11 +237,9 @@ namespace EvneDor.Controllers
                                 };
 
                                 HttpContent content = new StringContent(JsonConvert.SerializeObject(DataToken), Encoding.UTF8, "application/json");
-                                HttpResponseMessage response = await Client.PostAsync(LoadTargetApi + "/oauth/token", content);
-                                HttpResponseMessage result = response;
+                                HttpResponseMessage result = await Client.PostAsync(LoadTargetApi + "/oauth/token", content);
 
-                                string resultContent = await result.Content.ReadAsStringAsync();
-                                string jsonResult = resultContent;
+                                string jsonResult = await result.Content.ReadAsStringAsync();
 
                                 var TokenOauth = JsonConvert.DeserializeObject<Classes.Simulation.TokenResponse>(jsonResult);
 
@@ -260,8 +256,7 @@ namespace EvneDor.Controllers
                                 content = new StringContent(JsonConvert.SerializeObject(DataPresentation), Encoding.UTF8, "application/json");
                                 result = await Client.PostAsync(LoadTargetApi + "/mobile/es/guest/login", content);
 
-                                resultContent = await result.Content.ReadAsStringAsync();
-                                jsonResult = resultContent;
+                                jsonResult = await result.Content.ReadAsStringAsync();
 
                                 var ProfilationResult = JsonConvert.DeserializeObject<Classes.Simulation.PresentationResponse>(jsonResult);
 
@@ -353,9 +348,9 @@ namespace EvneDor.Controllers
                                 }
 
                                 int CountFailed = 0;
-                                CountFailed += UsuariosResultados.Where(u => u.Code != 200).ToList().Count();
-                                CountFailed += UsuariosRecargas.Where(u => u.Code != 200).ToList().Count();
-                                CountFailed += UsuariosCompras.Where(u => u.Code != 200).ToList().Count();
+                                CountFailed += UsuariosResultados.Where(u => u.Code != 200).Count();
+                                CountFailed += UsuariosRecargas.Where(u => u.Code != 200).Count();
+                                CountFailed += UsuariosCompras.Where(u => u.Code != 200).Count();
 
                                 #region Write Users
 
@@ -586,8 +581,6 @@ namespace EvneDor.Controllers
 
             List<Classes.Booti.Return.Message> Messages = new List<Classes.Booti.Return.Message>();
 
-            var lstOpciones = new List<Booti.Return.Entry._List._Options>();
-
             Classes.Booti.Return Response = new Classes.Booti.Return();
 
             try
@@ -650,11 +643,9 @@ namespace EvneDor.Controllers
                         };
 
                         HttpContent content = new StringContent(JsonConvert.SerializeObject(DataToken), Encoding.UTF8, "application/json");
-                        HttpResponseMessage response = await Client.PostAsync(LoadTargetApi + "/oauth/token", content);
-                        HttpResponseMessage result = response;
+                        HttpResponseMessage result = await Client.PostAsync(LoadTargetApi + "/oauth/token", content);
 
-                        string resultContent = await result.Content.ReadAsStringAsync();
-                        string jsonResult = resultContent;
+                        string jsonResult = await result.Content.ReadAsStringAsync();
 
                         var TokenOauth = JsonConvert.DeserializeObject<Classes.Simulation.TokenResponse>(jsonResult);
 
@@ -671,8 +662,7 @@ namespace EvneDor.Controllers
                         content = new StringContent(JsonConvert.SerializeObject(DataPresentation), Encoding.UTF8, "application/json");
                         result = await Client.PostAsync(LoadTargetApi + "/mobile/es/guest/login", content);
 
-                        resultContent = await result.Content.ReadAsStringAsync();
-                        jsonResult = resultContent;
+                        jsonResult = await result.Content.ReadAsStringAsync();
 
                         var ProfilationResult = JsonConvert.DeserializeObject<Classes.Simulation.PresentationResponse>(jsonResult);
 

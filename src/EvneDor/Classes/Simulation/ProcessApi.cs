@@ -35,8 +35,7 @@ namespace EvneDor.Classes.Simulation
             {
                 Stopwatch stopwatch = Stopwatch.StartNew();
                 // Posts with no body; the user is created from the route alone.
-                HttpResponseMessage response = await httpClient.PostAsync("" +
-                    EventPayApi + "/mobile/1/auth/user/profile/company/event/recharge-bank/anonymous", null);
+                HttpResponseMessage response = await httpClient.PostAsync(EventPayApi + "/mobile/1/auth/user/profile/company/event/recharge-bank/anonymous", null);
 
                 // Timing covers only the request, not reading the body.
                 stopwatch.Stop();
@@ -96,7 +95,7 @@ namespace EvneDor.Classes.Simulation
         {
 
             // Pieces are not trimmed, so "10, 20" sends " 20".
-            foreach(string amount in Ammounts.Split(',').ToList())
+            foreach(string amount in Ammounts.Split(','))
             {
                 try
                 {
@@ -176,7 +175,6 @@ namespace EvneDor.Classes.Simulation
                 };
 
                 HttpContent content = new StringContent(JsonConvert.SerializeObject(step1body), Encoding.UTF8, "application/json");
-                var date = DateTime.Now;
                 HttpResponseMessage response = await httpClient.PostAsync(EventPayApi + "/mobile/1/auth/user/profile/company/event/2479b285-a373-4946-bfae-2f2c903b3328/command/first-step", content);
 
                 var responseContent = await response.Content.ReadAsStringAsync();
