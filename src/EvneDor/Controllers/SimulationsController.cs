@@ -177,7 +177,7 @@ namespace EvneDor.Controllers
                         await db.SaveChangesAsync();
 
                         var VariableRecargas = await db.T_Variables.Where(u => u.Chat == Body.Chatusername && u.User == Body.Username && u.Name == "UsersRecharge").FirstOrDefaultAsync();
-                        var VariableRecargasQty = await db.T_Variables.Where(u => u.Chat == Body.Chatusername && u.User == Body.Username && u.Name == "UsersQty").FirstOrDefaultAsync();
+                        VariableUsuarios = await db.T_Variables.Where(u => u.Chat == Body.Chatusername && u.User == Body.Username && u.Name == "UsersQty").FirstOrDefaultAsync();
 
                         Messages.Add(new Classes.Booti.Return.Message()
                         {
@@ -185,7 +185,7 @@ namespace EvneDor.Controllers
                             {
                                 Text = "🙅‍♂️Muy bien, la prueba de estres se realizara con los siguientes parametros" +
                                 "<br><br>" +
-                                "Usuarios: " + VariableRecargasQty.Number.ToString() +
+                                "Usuarios: " + VariableUsuarios.Number.ToString() +
                                 "<br>" +
                                 "Recargas: " + VariableRecargas.Text +
                                 "<br>" +
@@ -264,7 +264,7 @@ namespace EvneDor.Controllers
 
                                 List<Classes.Simulation.ResultadosUsuarios> UsuariosResultados = new List<Classes.Simulation.ResultadosUsuarios>();
 
-                                VariableRecargas = await db.T_Variables.Where(u => u.Chat == Body.Chatusername && u.User == Body.Username && u.Name == "UsersQty").FirstOrDefaultAsync();
+                                VariableUsuarios = await db.T_Variables.Where(u => u.Chat == Body.Chatusername && u.User == Body.Username && u.Name == "UsersQty").FirstOrDefaultAsync();
 
                                 var VariableMontos = await db.T_Variables.Where(u => u.Chat == Body.Chatusername && u.User == Body.Username && u.Name == "UsersRecharge").FirstOrDefaultAsync();
                                 var VariableCompras = await db.T_Variables.Where(u => u.Chat == Body.Chatusername && u.User == Body.Username && u.Name == "UserCompras").FirstOrDefaultAsync();
@@ -276,7 +276,7 @@ namespace EvneDor.Controllers
 
                                 int batchSize = 100;
 
-                                int totalUsers = Convert.ToInt32(VariableRecargas.Number);
+                                int totalUsers = Convert.ToInt32(VariableUsuarios.Number);
                                 int numBatches = (int)Math.Ceiling((double)totalUsers / batchSize);
 
                                 // Procesar usuarios en lotes
